@@ -1,0 +1,10 @@
+namespace PET_Viewer
+{
+    public class CFiMatrix
+    {
+
+        public CFiMatrix()
+        {}
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace PET_Viewer
+{
+    public class CImage
+    {
+
+        public CImage() {}
+
+    }
+}

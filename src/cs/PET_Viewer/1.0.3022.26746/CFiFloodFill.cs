@@ -1,0 +1,10 @@
+namespace PET_Viewer
+{
+    public class CFiFloodFill
+    {
+
+        public CFiFloodFill()
+        {}
+
+    }
+}

@@ -74,37 +74,7 @@ namespace PET_Viewer
 				infoHdr.Store(bw,false);
 				
 				Bitmap bmp = (Bitmap)image;
-				for( int Row = image.Height-1; Row >= 0; Row --)
-				{
-					for( int Col = 0; Col < image.Width; Col ++)
-					{
-						int p = bmp.GetPixel(Col,Row).ToArgb();
-						uint R = (byte)((p & 0xFF0000)>>16);
-						uint G = (byte)((p & 0x00FF00)>>8);
-						uint B = (byte) (p & 0x0000FF);
-
-						if( bpp == 16 )
-						{
-							R >>= 3;
-							G >>= 3;
-							B >>= 3;
-							ushort 
-								buff16 = (ushort)(
-								(R << (int)10) |
-								(G << (int)5 ) |
-								(B)
-								);
-							bw.Write( buff16 );
-						}
-						else
-						{
-							// BGR file ordering
-							bw.Write((byte)(B));
-							bw.Write((byte)(G));
-							bw.Write((byte)(R));
-						}
-					}
-				}
+				WritePixels(bw, bmp, bpp);
 
 				// write the header and data to file
 				fs = File.Create(fileName);
@@ -121,6 +91,43 @@ namespace PET_Viewer
 		#endregion
 
 		#region Protected Members
+
+		protected static void WritePixels(BinaryWriter bw, Bitmap bmp, short bpp)
+		{
+			for( int Row = bmp.Height-1; Row >= 0; Row --)
+			{
+				for( int Col = 0; Col < bmp.Width; Col ++)
+				{
+					int p = bmp.GetPixel(Col,Row).ToArgb();
+					uint R = (byte)((p & 0xFF0000)>>16);
+					uint G = (byte)((p & 0x00FF00)>>8);
+					uint B = (byte) (p & 0x0000FF);
+
+					if( bpp == 16 )
+					{
+						R >>= 3;
+						G >>= 3;
+						B >>= 3;
+						ushort 
+							buff16 = (ushort)(
+							(R << (int)10) |
+							(G << (int)5 ) |
+							(B)
+							);
+						bw.Write( buff16 );
+					}
+					else
+					{
+						// BGR file ordering
+						bw.Write((byte)(B));
+						bw.Write((byte)(G));
+						bw.Write((byte)(R));
+					}
+				}
+				// pad the row to a multiple of 4 bytes
+				bw.Write(new byte[(4 - bmp.Width * bpp / 8 % 4) % 4]);
+			}
+		}
 
 		//  NOTE:
 		//	The BMP that uses the 16-bit (per pixel) format. The 16 bits in

@@ -150,9 +150,9 @@ namespace PET_Viewer
 			{
 			bmpCcProjFlag= false;
 			bmpCcProj.LockBitmap();
-			PixelData* pixelData= bmpCcProj.PixelAt(0,0);
 			{for (y= 0; y < CAdmin.Ecat7.ImageHeader.y_dimension; y++)
 				{
+				PixelData* pixelData= bmpCcProj.PixelAt(0,y);
 				for (x= 0; x < CAdmin.Ecat7.ImageHeader.x_dimension; x++)
 					{
 					normVoxelValue= (double) (normalizeFactor * projCcM[x,y]);

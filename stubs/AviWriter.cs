@@ -4,9 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Text;
 
 namespace PET_Viewer
@@ -38,17 +36,10 @@ namespace PET_Viewer
 				height = bmp.Height;
 				frameSize = (width * 3 + 3) / 4 * 4 * height;
 			}
-			int rowSize = frameSize / height;
-			byte[] frame = new byte[frameSize];
-			BitmapData data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-			for (int y = 0; y < height; y++)
-				Marshal.Copy(data.Scan0 + y * data.Stride, frame, (height - 1 - y) * rowSize, width * 3);
-			bmp.UnlockBits(data);
-
 			frameOffsets.Add((uint)(bw.BaseStream.Position - MoviStart));
 			WriteFourcc("00db");
 			bw.Write((uint)frameSize);
-			bw.Write(frame);
+			BitmapFile.WritePixels(bw, bmp, 24);
 		}
 
 		// Writes the index, then the headers with the frame count and the sizes.

@@ -92,7 +92,7 @@ namespace PET_Viewer
 
 		#region Protected Members
 
-		protected static void WritePixels(BinaryWriter bw, Bitmap bmp, short bpp)
+		internal static void WritePixels(BinaryWriter bw, Bitmap bmp, short bpp)
 		{
 			for( int Row = bmp.Height-1; Row >= 0; Row --)
 			{

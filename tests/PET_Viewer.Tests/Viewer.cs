@@ -116,21 +116,42 @@ namespace PET_Viewer.Tests
         public static IEnumerable<T> Controls<T>(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls<Control>(c))).OfType<T>();
 
-        // Runs open; the modal dialog that it shows is handed to answer, from a timer of its message loop.
+        // Runs open; the modal dialog that it shows is handed to answer, from a timer of its message loop,
+        // once the dialog is ready and holding the lock that it takes to close (see ClosingLock).
         public static void WithDialog(Action<Form> answer, Action open)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                if (dialog == null)
+                object closingLock = dialog == null ? null : ClosingLock(dialog);
+                if (closingLock == null || !Monitor.TryEnter(closingLock))
                     return;
-                timer.Stop();
-                answer(dialog);
+                try
+                {
+                    timer.Stop();
+                    answer(dialog);
+                }
+                finally { Monitor.Exit(closingLock); }
             };
             timer.Start();
             try { open(); }
             finally { timer.Dispose(); }
+        }
+
+        // Mono's file dialog reads its folder on a thread, then makes thumbnails of its pictures on another,
+        // which holds a lock while the dialog redraws each one; closing, the dialog takes that lock, so closed
+        // while the thread holds it, it never returns. Held by the answer instead, the closing stops the thread
+        // at its next picture. Null until the folder is read and shown; another dialog gets a lock of its own.
+        static object ClosingLock(Form dialog)
+        {
+            ListView files = Controls<ListView>(dialog).FirstOrDefault(view => view.GetType().Name == "MWFFileView");
+            if (files == null)
+                return new object();
+            object thumbnails = Get<object>(files, "thumbCreator");
+            if (thumbnails == null || Get<Thread>(Get<object>(files, "vfs"), "worker").IsAlive)
+                return null;
+            return Get<object>(thumbnails, "lockobject");
         }
 
         // Runs open and accepts its file dialog with fileName.

@@ -850,6 +850,8 @@ namespace PET_Viewer
 
 				ptLast = ptCurrent;
 			}
+			pen.Dispose();
+			bmpG.Dispose();
 
 			pbCurve.Image = bmpCurve;
 		}
@@ -878,7 +880,7 @@ namespace PET_Viewer
 			iPOI_MouseMove[1] = (short)(fPOI_MouseMove[1] * CAdmin.Ecat7.ImageHeader.y_dimension);
 			iPOI_MouseMove[2] = (short)(fPOI_MouseMove[2] * CAdmin.Ecat7.ImageHeader.z_dimension);
 			double act, voxel;
-			if (CAdmin.Ecat7.Voxel.Value != null)
+			if (CAdmin.Ecat7.Voxel.Value != null && pbCoronal.ClientRectangle.Contains(e.X, e.Y))
 			{
 				if (CAdmin.Ecat7.MainHeader.patient_weight > .01)
 				{
@@ -903,7 +905,7 @@ namespace PET_Viewer
 			iPOI_MouseMove[1] = (short)(fPOI_MouseMove[1] * CAdmin.Ecat7.ImageHeader.y_dimension);
 			iPOI_MouseMove[2] = (short)(fPOI_MouseMove[2] * CAdmin.Ecat7.ImageHeader.z_dimension);
 			double act, voxel;
-			if (CAdmin.Ecat7.Voxel.Value != null)
+			if (CAdmin.Ecat7.Voxel.Value != null && pbAxial.ClientRectangle.Contains(e.X, e.Y))
 			{
 				if (CAdmin.Ecat7.MainHeader.patient_weight > .01)
 				{
@@ -928,7 +930,7 @@ namespace PET_Viewer
 			iPOI_MouseMove[1] = (short)(fPOI_MouseMove[1] * CAdmin.Ecat7.ImageHeader.y_dimension);
 			iPOI_MouseMove[2] = (short)(fPOI_MouseMove[2] * CAdmin.Ecat7.ImageHeader.z_dimension);
 			double act, voxel;
-			if (CAdmin.Ecat7.Voxel.Value != null)
+			if (CAdmin.Ecat7.Voxel.Value != null && pbSagittal.ClientRectangle.Contains(e.X, e.Y))
 			{
 				if (CAdmin.Ecat7.MainHeader.patient_weight > .01)
 				{
@@ -949,8 +951,8 @@ namespace PET_Viewer
 		private double x_up, y_up, z_up;
 		private void pbCoronal_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			x_up = (double)e.X / (double)pbCoronal.Size.Width;
-			z_up = (double)e.Y / (double)pbCoronal.Size.Height;
+			x_up = Math.Min(Math.Max((double)e.X / (double)pbCoronal.Size.Width, 0.0), 1.0);
+			z_up = Math.Min(Math.Max((double)e.Y / (double)pbCoronal.Size.Height, 0.0), 1.0);
 
 			POI[0] = ((x_down + x_up)/2 * bmpScale) + CAdmin.Ecat7.Origin[0];
 			POI[2] = ((z_down + z_up)/2 * bmpScale) + CAdmin.Ecat7.Origin[2];
@@ -963,8 +965,8 @@ namespace PET_Viewer
 		}
 		private void pbAxial_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			x_up  = (double)e.X / (double)pbAxial.Size.Width;
-			y_up  = (double)e.Y / (double)pbAxial.Size.Height;
+			x_up  = Math.Min(Math.Max((double)e.X / (double)pbAxial.Size.Width, 0.0), 1.0);
+			y_up  = Math.Min(Math.Max((double)e.Y / (double)pbAxial.Size.Height, 0.0), 1.0);
 
 			POI[0] = ((x_down + x_up)/2 * bmpScale) + CAdmin.Ecat7.Origin[0];
 			POI[1] = ((y_down + y_up)/2 * bmpScale) + CAdmin.Ecat7.Origin[1];
@@ -977,8 +979,8 @@ namespace PET_Viewer
 		}
 		private void pbSagittal_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			y_up = (double)e.X / (double)pbSagittal.Size.Width;
-			z_up = (double)e.Y / (double)pbSagittal.Size.Height;
+			y_up = Math.Min(Math.Max((double)e.X / (double)pbSagittal.Size.Width, 0.0), 1.0);
+			z_up = Math.Min(Math.Max((double)e.Y / (double)pbSagittal.Size.Height, 0.0), 1.0);
 
 			POI[1] = ((y_down + y_up)/2 * bmpScale) + CAdmin.Ecat7.Origin[1];
 			POI[2] = ((z_down + z_up)/2 * bmpScale) + CAdmin.Ecat7.Origin[2];
@@ -1201,15 +1203,17 @@ namespace PET_Viewer
 				difYrs = scan_date.Year - birth_date.Year;
 				difMon = scan_date.Month - birth_date.Month;
 				difDays  = scan_date.Day - birth_date.Day;
+				if (difDays < 0) { difMon--; difDays += 30; }				// borrow a month
+				if (difMon < 0) { difYrs--; difMon += 12; }				// borrow a year
 				// if a year and a month
-				if (difYrs > 2)
+				if (difYrs > 1)
 					str = difYrs.ToString() + " years";
-				else if (difYrs > 1)
+				else if (difYrs > 0)
 					str = "1 year and " + difMon.ToString() + "months";		// if a bit more than a year
-				else if (difMon > 2)
-					str = difMon.ToString() + " months";						// if a few months old
 				else if (difMon > 1)
-					str = "30" + difDays.ToString() + " days";				// get days for the month + days from 2nd month
+					str = difMon.ToString() + " months";						// if a few months old
+				else if (difMon > 0)
+					str = (30 + difDays).ToString() + " days";				// get days for the month + days from 2nd month
 				else
 					str = difDays.ToString() + " days";						// So it's 1 month or less but atleast 1 day
 			}
@@ -1270,7 +1274,7 @@ namespace PET_Viewer
 				Cursor.Current = Cursors.WaitCursor;
 
 				AviWriter aviWriter=new AviWriter();
-				aviWriter.Open(FiSaveFileDialog.FileName, (uint)(1000/ axialProjection.timerInterval));
+				aviWriter.Open(FiSaveFileDialog.FileName, (uint)Math.Max(1, 1000/ axialProjection.timerInterval));
 				
 				Bitmap bmp=new Bitmap(axialProjection.bmpAxialProj[0].Bitmap.Width, axialProjection.bmpAxialProj[0].Bitmap.Height);
 

@@ -49,7 +49,7 @@ namespace PET_Viewer.Tests
                 Assert.Equal(X, viewer.Get<HScrollBar>("sbSagittal").Maximum);
 
                 string nl = Environment.NewLine;
-                Assert.Equal("Name: Doe^Jane" + nl + "ID: P123" + nl + "Age: 38 years" + nl + "Sex: Female" + nl +
+                Assert.Equal("Name: Doe^J\u00e9r\u00f4me" + nl + "ID: P123" + nl + "Age: 38 years" + nl + "Sex: Female" + nl +
                     "Weight: 70 kg" + nl + "Date of scan: " + new DateTime(2008, 1, 10).ToString("MM/dd/yyyy") + nl,
                     viewer.Get<TextBox>("tbPtInfo").Text);
                 viewer.WaitForMip();
@@ -147,6 +147,12 @@ namespace PET_Viewer.Tests
                 Assert.Equal((int)(0.25 * Y), CAdmin.Ecat7.y_plane);
                 Assert.Equal((int)(0.25 * Y), viewer.Get<HScrollBar>("sbCoronal").Value);
                 Assert.Equal((int)(0.25 * X), viewer.Get<HScrollBar>("sbSagittal").Value);
+
+                // a drag released beyond the view's top left corner zooms to the corner
+                Viewer.Call(viewer.Form, "pbAxial_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, axial.Width / 2, axial.Height / 2, 0));
+                Viewer.Call(viewer.Form, "pbAxial_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, -axial.Width, -axial.Height, 0));
+                Assert.Equal(0.25, CAdmin.Ecat7.bmpScale, 2);
+                Assert.Equal(new[] { 0, 0 }, new[] { CAdmin.Ecat7.x_plane, CAdmin.Ecat7.y_plane });
             }
         }
 
@@ -159,6 +165,9 @@ namespace PET_Viewer.Tests
                 Viewer.Call(viewer.Form, "pbAxial_MouseMove", null,
                     new MouseEventArgs(MouseButtons.None, 0, axial.Width * 9 / (2 * X), axial.Height * 5 / (2 * Y), 0));
                 double suv = Voxel(4, 2, Z / 2) * 1000.0 / (Dosage / 70.0);
+                Assert.Equal("SUV= " + Math.Round(suv, 2), viewer.Get<Label>("lblActivity").Text);
+                // dragged beyond the view, the mouse reads no voxel
+                Viewer.Call(viewer.Form, "pbAxial_MouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, -5, axial.Height + 5, 0));
                 Assert.Equal("SUV= " + Math.Round(suv, 2), viewer.Get<Label>("lblActivity").Text);
 
                 Viewer.Call(viewer.Form, "pbAxial_MouseLeave", null, EventArgs.Empty);

@@ -30,6 +30,11 @@ namespace PET_Viewer.Tests
                 for (int j = 0; j < Y; j++)
                     Assert.Equal(Gray(Voxel(4, j, Z - 1)), mip.bmpCcProj.Bitmap.GetPixel(4, j).R);
             }
+
+            // a window with no image to project can be resized
+            CAdmin.Ecat7.ImageHeader = null;
+            using (var empty = new AxialProjectionForm())
+                empty.Width += 10;
         }
 
         [Fact]
@@ -75,6 +80,14 @@ namespace PET_Viewer.Tests
                 Assert.Equal(4, mip.bmpAxialProj.Length);
                 Assert.Equal(new Size(X / 2, Z), mip.bmpAxialProj[0].Bitmap.Size);
                 Assert.Equal(Gray(Voxel(1, Y / 2 - 1, 2)), mip.bmpAxialProj[0].Bitmap.GetPixel(1, 2).R);
+
+                // a click without a drag selects the whole image again
+                Viewer.Call(mip, "pbCranioCaudalMip_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, cc.Width / 2, cc.Height / 2, 0));
+                Viewer.Call(mip, "pbCranioCaudalMip_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, cc.Width / 2, cc.Height / 2, 0));
+                // the gray levels re-render the projections of the region they were built for
+                Viewer.Call(viewer.Form, "tbGamma_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                Regenerate(mip, "4");
+                Assert.Equal(new Size(X, Z), mip.bmpAxialProj[0].Bitmap.Size);
             }
         }
 
@@ -89,6 +102,9 @@ namespace PET_Viewer.Tests
                 Regenerate(mip, "100");
                 Assert.Equal(Math.Min(X, Y), mip.projNum);
                 Assert.Equal((2 * Math.Min(X, Y)).ToString(), Viewer.Get<TextBox>(mip, "txtProjNum").Text);
+                // a number that isn't one keeps the projections that there are
+                Regenerate(mip, "");
+                Assert.Equal(Math.Min(X, Y), mip.projNum);
             }
         }
 

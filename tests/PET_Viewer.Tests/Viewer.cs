@@ -37,7 +37,7 @@ namespace PET_Viewer.Tests
         {
             var data = new byte[3 * 512 + 2 * voxels];
             Encoding.ASCII.GetBytes("P123").CopyTo(data, 166);
-            Encoding.ASCII.GetBytes("Doe^Jane").CopyTo(data, 182);
+            Encoding.GetEncoding(28591).GetBytes("Doe^J\u00e9r\u00f4me").CopyTo(data, 182);  // one byte a letter
             data[214] = (byte)'F';
             Put(data, 62, BitConverter.GetBytes(1200000000));   // scan start: 2008-01-10; birth date: 1970-01-01
             Put(data, 144, BitConverter.GetBytes(1f));          // calibration factor

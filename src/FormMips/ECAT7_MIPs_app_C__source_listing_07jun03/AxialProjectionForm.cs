@@ -111,12 +111,15 @@ namespace PET_Viewer
 			XY_Lower= 1.0D;
 			XY_Right= 1.0D;
 			threadConstructProj= new Thread(new ThreadStart(ConstructProj));
+			threadConstructProj.IsBackground= true;		//[' a closing program doesn't wait for the build, which waits for this thread
 			this.timer1.Tick += new EventHandler (Timer_Tick);
 			this.timer1.Interval = timerInterval;
 			this.timer1.Start();
 			pixelData= new PixelData();
+			pen= new Pen(Color.Red, 2);
 			if (CAdmin.Ecat7.ImageHeader != null)
 				{
+				CreateHandle();			//[' the handle through which the thread hands the layout to this thread
 				threadConstructProj.Start();
 				}
 			}
@@ -132,12 +135,15 @@ namespace PET_Viewer
 			DefineVariables();
 			CreateProjMatrix();
 			RefreshAxialBmpArray();
-			DemoProjMatrix();
+			this.Invoke(new MethodInvoker(DemoProjMatrix));
 			GetCranioCaudalProjection();
 			RefreshCranioCaudalProjection();
-			this.Width = pbCranioCaudalMip.Right;
+			this.Invoke(new MethodInvoker(delegate
+				{
+				this.Width = pbCranioCaudalMip.Right;
 
-			this.Height= tbRotAngle.Bottom + 30;
+				this.Height= tbRotAngle.Bottom + 30;
+				}));
 			threadConstructProjIsActive= false;
 			mipReadyFlag= true;
 			Cursor.Current= Cursors.Default;
@@ -215,7 +221,7 @@ namespace PET_Viewer
 					for ( z= 0; z < CAdmin.Ecat7.ImageHeader.z_dimension; z++)
 						{
 						PixelData* pixelData= bmpAxialProj[t].PixelAt(0,z);
-						for (x= 0; x < (int)(CAdmin.Ecat7.ImageHeader.x_dimension * (XY_Right - XY_Left)); x++)
+						for (x= 0; x < bmpAxialProj[t].Bitmap.Width; x++)		//[' the region they were built for, not one dragged since
 							{
 							normVoxelValue= (double) (normalizeFactor * projM[x, z, t]);
 							if (CAdmin.Ecat7.Inverse == true)
@@ -641,7 +647,7 @@ namespace PET_Viewer
 			}
 		private void AxialProjectionForm_Resize(object sender, System.EventArgs e)
 			{
-			DemoProjMatrix();
+			if (bmpCcProj != null) DemoProjMatrix();
 			}
 		private void tbRotSpeed_Scroll(object sender, System.EventArgs e)
 			{
@@ -696,6 +702,15 @@ namespace PET_Viewer
 		private void pbCranioCaudalMip_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 			{
 			mouseLeftBottomDown= false;
+			if ((int)(CAdmin.Ecat7.ImageHeader.x_dimension * (XY_Right - XY_Left)) < 1 || (int)(CAdmin.Ecat7.ImageHeader.y_dimension * (XY_Lower - XY_Upper)) < 1)
+				{
+				//[' no region to project: the whole image again
+				XY_Left= 0.0D;
+				XY_Upper= 0.0D;
+				XY_Right= 1.0D;
+				XY_Lower= 1.0D;
+				this.Refresh();
+				}
 			}
 		private void pbCranioCaudalMip_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		//[' Draws the cranio caudal MIP and the selection rectangle
@@ -707,13 +722,14 @@ namespace PET_Viewer
 			{
 			g.DrawImage(bmpCcProj.Bitmap, 0, 0, pbCranioCaudalMip.Width, pbCranioCaudalMip.Height);
 			}
-		g.DrawRectangle(new Pen(Color.Red, 2), (int) (XY_Left * pbCranioCaudalMip.Width), (int) (XY_Upper * pbCranioCaudalMip.Height), (int) ((XY_Right - XY_Left) * pbCranioCaudalMip.Width), (int) ((XY_Lower - XY_Upper) * pbCranioCaudalMip.Height));
+		g.DrawRectangle(pen, (int) (XY_Left * pbCranioCaudalMip.Width), (int) (XY_Upper * pbCranioCaudalMip.Height), (int) ((XY_Right - XY_Left) * pbCranioCaudalMip.Width), (int) ((XY_Lower - XY_Upper) * pbCranioCaudalMip.Height));
 		}
 		private void btnRegenerateMip_Click(object sender, System.EventArgs e)
 			{
 			Cursor.Current= Cursors.WaitCursor;
 			iter= 0;
-			projNum= System.Convert.ToInt16(txtProjNum.Text);
+			int number;
+			projNum= int.TryParse(txtProjNum.Text, out number) ? number : 2*projNum;		//[' not a number: the projections that there are
 			projNum= projNum >> 1;
 			if(projNum < 1) projNum= 1;
 			if(projNum > CAdmin.Ecat7.ImageHeader.x_dimension) projNum= (int)CAdmin.Ecat7.ImageHeader.x_dimension;
@@ -779,7 +795,7 @@ namespace PET_Viewer
 				Application.DoEvents();
 				Cursor.Current= Cursors.WaitCursor;
 				AviWriter aviWriter = new AviWriter();
-				aviWriter.Open(dlg.FileName,  (uint)(1000/timerInterval));
+				aviWriter.Open(dlg.FileName,  (uint)Math.Max(1, 1000/timerInterval));
 				Bitmap myDynamicBitmap = new Bitmap((int)bmpAxialProj[0].Bitmap.Width, (int)bmpAxialProj[0].Bitmap.Height);
 				for (int i = 0; i < projNum*2; i++)
 					{

@@ -161,8 +161,8 @@ namespace PET_Viewer
 
 				// get bytes pixel
 				uint	bpp			= (uint)(infoHdr.biBitCount>>3);
-				uint	offset		= (uint)(infoHdr.biWidth * bpp) % 4;
-				uint	scanLine	= bpp * ((uint)infoHdr.biWidth + offset);
+				uint	offset		= (4 - (uint)(infoHdr.biWidth * bpp) % 4) % 4;	// row padding
+				uint	scanLine	= bpp * (uint)infoHdr.biWidth + offset;
 				sizeOfImageData		= (uint)infoHdr.biHeight * scanLine;
 				bfSize				= bfOffBits + sizeOfImageData;
 			}

@@ -203,8 +203,8 @@ namespace PET_Viewer
         // read file
         public void FiRead(string FileName)
         {
-            FileStream BinaryFileStream = File.Open(FileName, FileMode.Open);
-            BinaryReader BinaryReadData = new BinaryReader(BinaryFileStream);
+            FileStream BinaryFileStream = File.Open(FileName, FileMode.Open, FileAccess.Read);
+            BinaryReader BinaryReadData = new BinaryReader(BinaryFileStream, System.Text.Encoding.GetEncoding(28591)); // Latin-1: a char a byte
 
             int i;
             int j;
@@ -300,7 +300,10 @@ namespace PET_Viewer
             MainHeader.init_bed_position = BinaryReadData.ReadSingle();
             CMath.endian_swap(ref MainHeader.init_bed_position);
             for (i = 0; i < 15; i++)
+            {
                 MainHeader.bed_offset[i] = BinaryReadData.ReadSingle();
+                CMath.endian_swap(ref MainHeader.bed_offset[i]);
+            }
             MainHeader.plane_separation = BinaryReadData.ReadSingle();
             CMath.endian_swap(ref MainHeader.plane_separation);
             MainHeader.lwr_sctr_thres = BinaryReadData.ReadUInt16();
@@ -371,6 +374,7 @@ namespace PET_Viewer
             ImageHeader.frame_start_time = BinaryReadData.ReadUInt32();
             CMath.endian_swap(ref ImageHeader.frame_start_time);
             ImageHeader.filter_code = BinaryReadData.ReadUInt16();
+            CMath.endian_swap(ref ImageHeader.filter_code);
             ImageHeader.x_resolution = BinaryReadData.ReadSingle();
             CMath.endian_swap(ref ImageHeader.x_resolution);
             ImageHeader.y_resolution = BinaryReadData.ReadSingle();

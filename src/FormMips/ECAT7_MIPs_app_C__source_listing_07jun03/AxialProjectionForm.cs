@@ -215,13 +215,14 @@ namespace PET_Viewer
 			revolutionFlag = false;
 			if (createProjMatrixFlag == true)
 				{
+				int width= bmpAxialProj[0].Bitmap.Width;		//[' the region they were built for, not one dragged since
 				for (t= 0; t < projNum; t++)
 					{
 					bmpAxialProj[t].LockBitmap();
 					for ( z= 0; z < CAdmin.Ecat7.ImageHeader.z_dimension; z++)
 						{
 						PixelData* pixelData= bmpAxialProj[t].PixelAt(0,z);
-						for (x= 0; x < bmpAxialProj[t].Bitmap.Width; x++)		//[' the region they were built for, not one dragged since
+						for (x= 0; x < width; x++)
 							{
 							normVoxelValue= (double) (normalizeFactor * projM[x, z, t]);
 							if (CAdmin.Ecat7.Inverse == true)

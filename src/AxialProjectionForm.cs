@@ -26,7 +26,7 @@ namespace PET_Viewer
 		public UnsafeBitmap[] bmpAxialProj;
 		private int x, y, z, t;
 		private System.EventHandler idleEventHandler;
-		private System.Windows.Forms.Timer timer1;
+		private System.Windows.Forms.Timer timerRotation;
 		public System.Windows.Forms.TrackBar tbRotSpeed;
 		private System.Windows.Forms.TrackBar tbRotAngle;
 		private System.ComponentModel.IContainer components;
@@ -48,8 +48,8 @@ namespace PET_Viewer
 		public int timerInterval= 200;
 		private System.Windows.Forms.Button btnRegenerateMip;
 		public bool bmpCcProjFlag;						//['  Redraws the pbCc  image only if this flag is true!
-		private System.Windows.Forms.Label lblProjN2;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.Label lblProjNum;
+		private System.Windows.Forms.MenuItem menuFile;
 		private System.Windows.Forms.MenuItem menuMipAvi;
 		private System.Windows.Forms.MenuItem menuMipBmp;
 		public bool mipReadyFlag;
@@ -57,7 +57,7 @@ namespace PET_Viewer
 		private System.Windows.Forms.MenuItem menuFileClose;
 		private System.Windows.Forms.TextBox txtRpm;
 		private System.Windows.Forms.Label lblRpm;
-		private bool mouseLeftBottomDown;						//['variables for handling drawing between mouse events.
+		private bool mouseLeftButtonDown;						//['variables for handling drawing between mouse events.
 		private bool createProjMatrixFlag;
 		private bool revolutionFlag;
 		
@@ -71,7 +71,7 @@ namespace PET_Viewer
 		//['  DefineVariables() to set up the necessary arrays
 		//['  CreateProjMatrix() composes the intensity matrix of all rotation angles
 		//['  RefreshAxialBmpArray() composes the array of axial plane rotation images
-		//['  DemOProjMatrix() sets form size and picture box size
+		//['  DemoProjMatrix() sets form size and picture box size
 		//['  GetCranioCaudalProjection() sets up the cranio caudal MIP matrix
 		//['  RefreshCranioCaudalProjection() renders the bmp from the MIP matrix
 		//['
@@ -94,7 +94,7 @@ namespace PET_Viewer
 			{
 			InitializeComponent();
 			//[ this constructor  initializes components
-			mouseLeftBottomDown= false;
+			mouseLeftButtonDown= false;
 			createProjMatrixFlag= false;
 			bmpCcProjFlag= false;
 			mipReadyFlag= false;
@@ -112,9 +112,9 @@ namespace PET_Viewer
 			XY_Right= 1.0D;
 			threadConstructProj= new Thread(new ThreadStart(ConstructProj));
 			threadConstructProj.IsBackground= true;		//[' a closing program doesn't wait for the build, which waits for this thread
-			this.timer1.Tick += new EventHandler (Timer_Tick);
-			this.timer1.Interval = timerInterval;
-			this.timer1.Start();
+			this.timerRotation.Tick += new EventHandler (Timer_Tick);
+			this.timerRotation.Interval = timerInterval;
+			this.timerRotation.Start();
 			pixelData= new PixelData();
 			pen= new Pen(Color.Red, 2);
 			if (CAdmin.Ecat7.ImageHeader != null)
@@ -274,7 +274,7 @@ namespace PET_Viewer
 			base.Dispose( disposing );
 			}
 
-		#region Windows Form Designerimary code
+		#region Windows Form Designer generated code
 		/// <summary>
 		/// Required method for Designer support - do not modify
 		/// The contents of this method should always match the output of the Forms Designer.
@@ -284,19 +284,19 @@ namespace PET_Viewer
 			{
 			this.components = new System.ComponentModel.Container();
 			this.pbAxialProj = new System.Windows.Forms.PictureBox();
-			this.timer1 = new System.Windows.Forms.Timer(components);
+			this.timerRotation = new System.Windows.Forms.Timer(components);
 			this.tbRotSpeed = new System.Windows.Forms.TrackBar();
 			this.tbRotAngle = new System.Windows.Forms.TrackBar();
 			this.pbCranioCaudalMip = new System.Windows.Forms.PictureBox();
 			this.mainMenuMip = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuFile = new System.Windows.Forms.MenuItem();
 			this.menuMipAvi = new System.Windows.Forms.MenuItem();
 			this.menuMipBmp = new System.Windows.Forms.MenuItem();
 			this.menuFileClose = new System.Windows.Forms.MenuItem();
 			this.btnStartStopProj = new System.Windows.Forms.Button();
 			this.txtProjNum = new System.Windows.Forms.TextBox();
 			this.btnRegenerateMip = new System.Windows.Forms.Button();
-			this.lblProjN2 = new System.Windows.Forms.Label();
+			this.lblProjNum = new System.Windows.Forms.Label();
 			this.FiSaveFileDialog = new System.Windows.Forms.SaveFileDialog();
 			this.txtRpm = new System.Windows.Forms.TextBox();
 			this.lblRpm = new System.Windows.Forms.Label();
@@ -347,14 +347,14 @@ namespace PET_Viewer
 			this.pbCranioCaudalMip.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pbCranioCaudalMip_MouseDown);
 			//
 			this.mainMenuMip.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-				this.menuItem1});
+				this.menuFile});
 			// menu MIP
-			this.menuItem1.Index = 0;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuFile.Index = 0;
+			this.menuFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.menuMipAvi,
 				this.menuMipBmp,
 				this.menuFileClose});
-			this.menuItem1.Text = "&File";
+			this.menuFile.Text = "&File";
 			//
 			this.menuMipAvi.Index = 0;
 			this.menuMipAvi.Text = "Save MIP as AVI";
@@ -391,11 +391,11 @@ namespace PET_Viewer
 			this.btnRegenerateMip.Text = "Regenerate";
 			this.btnRegenerateMip.Click += new System.EventHandler(this.btnRegenerateMip_Click);
 			// Label projection
-			this.lblProjN2.Location = new System.Drawing.Point(272, 310);
-			this.lblProjN2.Name = "lblProjN2";
-			this.lblProjN2.Size = new System.Drawing.Size(64, 23);
-			this.lblProjN2.TabIndex = 7;
-			this.lblProjN2.Text = "Projection #";
+			this.lblProjNum.Location = new System.Drawing.Point(272, 310);
+			this.lblProjNum.Name = "lblProjNum";
+			this.lblProjNum.Size = new System.Drawing.Size(64, 23);
+			this.lblProjNum.TabIndex = 7;
+			this.lblProjNum.Text = "Projection #";
 			// Textbox rpm
 			this.txtRpm.Location = new System.Drawing.Point(344, 280);
 			this.txtRpm.Name = "txtRpm";
@@ -414,7 +414,7 @@ namespace PET_Viewer
 			this.Controls.Add(this.lblRpm);
 			this.Controls.Add(this.txtRpm);
 			this.Controls.Add(this.txtProjNum);
-			this.Controls.Add(this.lblProjN2);
+			this.Controls.Add(this.lblProjNum);
 			this.Controls.Add(this.btnRegenerateMip);
 			this.Controls.Add(this.btnStartStopProj);
 			this.Controls.Add(this.pbCranioCaudalMip);
@@ -517,7 +517,7 @@ namespace PET_Viewer
 			}
 
 		public void GetOldCoord (ref int oldPx, ref int oldPy, int newPx, int newPy, double rotAngle)
-			//[' This procedure is called by Makerotatationmatrix
+			//[' This procedure is called by MakeRotationMatrix
 			//[' ------------------------------------------------------------------------------------------------------------
 		//[' ----------------------------------------
 
@@ -615,10 +615,10 @@ namespace PET_Viewer
 
 			lblRpm.Left= tbRotSpeed.Right + 4;
 			lblRpm.Top= tbRotSpeed.Top + 4;
-			lblProjN2.Left= tbRotAngle.Right + 4;
-			lblProjN2.Top= tbRotAngle.Top;
-			txtProjNum.Left= lblProjN2.Right + 4;
-			txtProjNum.Top= lblProjN2.Top;
+			lblProjNum.Left= tbRotAngle.Right + 4;
+			lblProjNum.Top= tbRotAngle.Top;
+			txtProjNum.Left= lblProjNum.Right + 4;
+			txtProjNum.Top= lblProjNum.Top;
 			txtRpm.Left= txtProjNum.Left;
 			txtRpm.Top= tbRotSpeed.Top;
 			btnStartStopProj.Left= txtRpm.Right + 4;
@@ -654,15 +654,15 @@ namespace PET_Viewer
 			{
 			if (tbRotSpeed.Value == tbRotSpeed.Minimum)
 				{
-				timer1.Enabled= false;
+				timerRotation.Enabled= false;
 				txtRpm.Text= "0";
 				}
 			else
 				{
-				timer1.Enabled= true;
+				timerRotation.Enabled= true;
 				timerInterval= (int)(60000.0D/(double)(tbRotSpeed.Value)/(double)projNum/2.0D);
 				if(timerInterval < 1) timerInterval= 1;
-				timer1.Interval =  timerInterval;
+				timerRotation.Interval =  timerInterval;
 				txtRpm.Text= tbRotSpeed.Value.ToString();
 				}
 			}
@@ -682,7 +682,7 @@ namespace PET_Viewer
 			}
 		private void pbCranioCaudalMip_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 			{
-			mouseLeftBottomDown= true;
+			mouseLeftButtonDown= true;
 			XY_Left= ((double)e.X)/(pbCranioCaudalMip.Width);
 			XY_Upper= ((double)e.Y)/(pbCranioCaudalMip.Height);
 			XY_Right= XY_Left;
@@ -691,7 +691,7 @@ namespace PET_Viewer
 			}
 		private void pbCranioCaudalMip_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 			{
-			if (mouseLeftBottomDown == true)
+			if (mouseLeftButtonDown == true)
 				{
 				XY_Right= ((double)e.X)/(pbCranioCaudalMip.Width);
 				XY_Lower= ((double)e.Y)/(pbCranioCaudalMip.Height);
@@ -702,7 +702,7 @@ namespace PET_Viewer
 			}
 		private void pbCranioCaudalMip_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 			{
-			mouseLeftBottomDown= false;
+			mouseLeftButtonDown= false;
 			if ((int)(CAdmin.Ecat7.ImageHeader.x_dimension * (XY_Right - XY_Left)) < 1 || (int)(CAdmin.Ecat7.ImageHeader.y_dimension * (XY_Lower - XY_Upper)) < 1)
 				{
 				//[' no region to project: the whole image again
@@ -742,15 +742,15 @@ namespace PET_Viewer
 			tbRotAngle.TickFrequency= 1;
 			if (tbRotSpeed.Value == tbRotSpeed.Minimum)
 				{
-				timer1.Enabled= false;
+				timerRotation.Enabled= false;
 				txtRpm.Text= "0";
 				}
 			else
 				{
-				timer1.Enabled= true;
+				timerRotation.Enabled= true;
 				timerInterval= (int)(60000.0D/(double)(tbRotSpeed.Value)/(double)projNum/2.0D);
 				if(timerInterval < 1) timerInterval= 1;
-				timer1.Interval =  timerInterval;
+				timerRotation.Interval =  timerInterval;
 				txtRpm.Text= tbRotSpeed.Value.ToString();
 				}
 			ConstructProj();

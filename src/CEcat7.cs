@@ -108,7 +108,7 @@ namespace PET_Viewer
 
         public class CDirectory
         {
-            public byte[] X = new byte[512];
+            public byte[] Block = new byte[512];
         }
 
         public class CImageHeader
@@ -335,7 +335,7 @@ namespace PET_Viewer
 
             // read directory
             for (i = 0; i < 512; i++)
-                Directory.X[i] = BinaryReadData.ReadByte();
+                Directory.Block[i] = BinaryReadData.ReadByte();
 
 
             // read image header

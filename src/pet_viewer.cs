@@ -30,8 +30,8 @@ namespace PET_Viewer
 		private System.Windows.Forms.PictureBox pbAxialCrosshairVertical;
 		private System.Windows.Forms.CheckBox cbCrosshair;
 		private System.Windows.Forms.CheckBox cbInverse;
-		private System.Windows.Forms.Label lblGrayMax;
 		private System.Windows.Forms.Label lblGrayMin;
+		private System.Windows.Forms.Label lblGrayMax;
 		private System.Windows.Forms.Label lblGamma;
 		private System.Windows.Forms.TrackBar tbGrayMax;
 		private System.Windows.Forms.TrackBar tbGrayMin;
@@ -60,11 +60,11 @@ namespace PET_Viewer
 		private short [] iPOI_MouseMove;
 		private System.Windows.Forms.Label lblActivity;
 
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem menuHelp;
 
-		private System.Windows.Forms.MenuItem menuItem2;
-		private System.Windows.Forms.MenuItem menuItem3;
-		private System.Windows.Forms.MenuItem menuItem4;
+		private System.Windows.Forms.MenuItem menuHelpAbout;
+		private System.Windows.Forms.MenuItem menuFilter;
+		private System.Windows.Forms.MenuItem menuFilterFft;
 
 		private System.Windows.Forms.SaveFileDialog FiSaveFileDialog;
 		private System.Windows.Forms.PictureBox pbProjection;
@@ -158,10 +158,10 @@ namespace PET_Viewer
 			this.menuFileOpen = new System.Windows.Forms.MenuItem();
 			this.menuSaveAxialBmp = new System.Windows.Forms.MenuItem();
 			this.menuFileExit = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.menuFilter = new System.Windows.Forms.MenuItem();
+			this.menuFilterFft = new System.Windows.Forms.MenuItem();
+			this.menuHelp = new System.Windows.Forms.MenuItem();
+			this.menuHelpAbout = new System.Windows.Forms.MenuItem();
 			this.FiOpenFileDialog = new System.Windows.Forms.OpenFileDialog();
 			this.lblSagittal = new System.Windows.Forms.Label();
 			this.lblCoronal = new System.Windows.Forms.Label();
@@ -178,8 +178,8 @@ namespace PET_Viewer
 			this.pbCoronalCrosshairVertical = new System.Windows.Forms.PictureBox();
 			this.pbAxialCrosshairHorizontal = new System.Windows.Forms.PictureBox();
 			this.pbAxialCrosshairVertical = new System.Windows.Forms.PictureBox();
-			this.lblGrayMax = new System.Windows.Forms.Label();
 			this.lblGrayMin = new System.Windows.Forms.Label();
+			this.lblGrayMax = new System.Windows.Forms.Label();
 			this.lblGamma = new System.Windows.Forms.Label();
 			this.tbGrayMax = new System.Windows.Forms.TrackBar();
 			this.tbGrayMin = new System.Windows.Forms.TrackBar();
@@ -201,8 +201,8 @@ namespace PET_Viewer
 			// 
 			this.FiMainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					   this.menuFile,
-																					   this.menuItem3,
-																					   this.menuItem1});
+																					   this.menuFilter,
+																					   this.menuHelp});
 			// 
 			// menuFile
 			// 
@@ -231,31 +231,31 @@ namespace PET_Viewer
 			this.menuFileExit.Text = "E&xit";
 			this.menuFileExit.Click += new System.EventHandler(this.menuFileExit_Click);
 			// 
-			// menuItem3
+			// menuFilter
 			// 
-			this.menuItem3.Index = 1;
-			this.menuItem3.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					   this.menuItem4});
-			this.menuItem3.Text = "Filter";
-			this.menuItem3.Visible = false;
+			this.menuFilter.Index = 1;
+			this.menuFilter.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					   this.menuFilterFft});
+			this.menuFilter.Text = "Filter";
+			this.menuFilter.Visible = false;
 			// 
-			// menuItem4
+			// menuFilterFft
 			// 
-			this.menuItem4.Index = 0;
-			this.menuItem4.Text = "FFT";
+			this.menuFilterFft.Index = 0;
+			this.menuFilterFft.Text = "FFT";
 			// 
-			// menuItem1
+			// menuHelp
 			// 
-			this.menuItem1.Index = 2;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.menuItem2});
-			this.menuItem1.Text = "Help";
+			this.menuHelp.Index = 2;
+			this.menuHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					  this.menuHelpAbout});
+			this.menuHelp.Text = "Help";
 			// 
-			// menuItem2
+			// menuHelpAbout
 			// 
-			this.menuItem2.Index = 0;
-			this.menuItem2.Text = "&About";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+			this.menuHelpAbout.Index = 0;
+			this.menuHelpAbout.Text = "&About";
+			this.menuHelpAbout.Click += new System.EventHandler(this.menuHelpAbout_Click);
 			// 
 			// FiOpenFileDialog
 			// 
@@ -425,21 +425,21 @@ namespace PET_Viewer
 			this.pbAxialCrosshairVertical.TabStop = false;
 			this.pbAxialCrosshairVertical.Visible = false;
 			// 
-			// lblGrayMax
-			// 
-			this.lblGrayMax.Location = new System.Drawing.Point(256, 8);
-			this.lblGrayMax.Name = "lblGrayMax";
-			this.lblGrayMax.Size = new System.Drawing.Size(80, 20);
-			this.lblGrayMax.TabIndex = 53;
-			this.lblGrayMax.Text = "Black = 0.0";
-			// 
 			// lblGrayMin
 			// 
-			this.lblGrayMin.Location = new System.Drawing.Point(256, 40);
+			this.lblGrayMin.Location = new System.Drawing.Point(256, 8);
 			this.lblGrayMin.Name = "lblGrayMin";
 			this.lblGrayMin.Size = new System.Drawing.Size(80, 20);
-			this.lblGrayMin.TabIndex = 54;
-			this.lblGrayMin.Text = "White = 1.0";
+			this.lblGrayMin.TabIndex = 53;
+			this.lblGrayMin.Text = "Black = 0.0";
+			// 
+			// lblGrayMax
+			// 
+			this.lblGrayMax.Location = new System.Drawing.Point(256, 40);
+			this.lblGrayMax.Name = "lblGrayMax";
+			this.lblGrayMax.Size = new System.Drawing.Size(80, 20);
+			this.lblGrayMax.TabIndex = 54;
+			this.lblGrayMax.Text = "White = 1.0";
 			// 
 			// lblGamma
 			// 
@@ -567,8 +567,8 @@ namespace PET_Viewer
 			this.Controls.Add(this.lblActivity);
 			this.Controls.Add(this.pbCurve);
 			this.Controls.Add(this.lblGamma);
-			this.Controls.Add(this.lblGrayMin);
 			this.Controls.Add(this.lblGrayMax);
+			this.Controls.Add(this.lblGrayMin);
 			this.Controls.Add(this.pbSagittalCrosshairVertical);
 			this.Controls.Add(this.pbSagittalCrosshairHorizontal);
 			this.Controls.Add(this.pbAxialCrosshairVertical);
@@ -772,8 +772,8 @@ namespace PET_Viewer
 			if (tbGrayMax.Value < tbGrayMin.Value) tbGrayMax.Value = tbGrayMin.Value;
 			GrayMax=(double)tbGrayMax.Value / (double)tbGrayMax.Maximum;
 			CAdmin.Ecat7.GrayMax=GrayMax;
-			if (tbGrayMax.Value < tbGrayMax.Maximum) lblGrayMin.Text = "White > " + Math.Round(CAdmin.Ecat7.GrayMax, 2).ToString();
-			else lblGrayMin.Text = "White = 1.0";
+			if (tbGrayMax.Value < tbGrayMax.Maximum) lblGrayMax.Text = "White > " + Math.Round(CAdmin.Ecat7.GrayMax, 2).ToString();
+			else lblGrayMax.Text = "White = 1.0";
 			CAdmin.Ecat7.RefreshAll(POI[0], POI[1], POI[2]);
 			pbSagittal.Image = CAdmin.Ecat7.bmpSagittalZoom;
 			pbCoronal.Image = CAdmin.Ecat7.bmpCoronalZoom;
@@ -785,8 +785,8 @@ namespace PET_Viewer
 			if(tbGrayMin.Value > tbGrayMax.Value) tbGrayMin.Value = tbGrayMax.Value;
 			GrayMin=(double)tbGrayMin.Value / (double)tbGrayMin.Maximum;
 			CAdmin.Ecat7.GrayMin=GrayMin;
-			if (tbGrayMin.Value > tbGrayMin.Minimum) lblGrayMax.Text = "Black < " + Math.Round(CAdmin.Ecat7.GrayMin, 2).ToString();
-			else lblGrayMax.Text = "Black = 0.0";
+			if (tbGrayMin.Value > tbGrayMin.Minimum) lblGrayMin.Text = "Black < " + Math.Round(CAdmin.Ecat7.GrayMin, 2).ToString();
+			else lblGrayMin.Text = "Black = 0.0";
 			CAdmin.Ecat7.RefreshAll(POI[0], POI[1], POI[2]);
 			pbSagittal.Image = CAdmin.Ecat7.bmpSagittalZoom;
 			pbCoronal.Image = CAdmin.Ecat7.bmpCoronalZoom;
@@ -808,16 +808,16 @@ namespace PET_Viewer
 
 		public void RefreshGrayScale()
 		{
-			double temp;
+			double gray;
 
 			for (int x=0; x < bmpGrayScale.Width; x++)
 			{
 				for (int y=0; y < bmpGrayScale.Height; y++)
 				{
-						temp = (double)x / (double)(256);
-						temp = Math.Pow(temp, CAdmin.Ecat7.Gamma);
-						temp = temp *255.0;
-						bmpGrayScale.SetPixel(x, y, Color.FromArgb((byte)temp, (byte)temp, (byte)temp));
+						gray = (double)x / (double)(256);
+						gray = Math.Pow(gray, CAdmin.Ecat7.Gamma);
+						gray = gray *255.0;
+						bmpGrayScale.SetPixel(x, y, Color.FromArgb((byte)gray, (byte)gray, (byte)gray));
 				}
 			}
 			pbGrayScale.Image=bmpGrayScale;
@@ -1010,7 +1010,7 @@ namespace PET_Viewer
 
 
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuHelpAbout_Click(object sender, System.EventArgs e)
 		{
 			About();
 		}
@@ -1184,11 +1184,11 @@ namespace PET_Viewer
 
 			s = "";
 			int temp;
-			string str;
+			string age;
 			temp = CAdmin.Ecat7.MainHeader.scan_start_time;
 			DateTime scan_date = new DateTime(1970, 1, 1, 0,0,0).AddSeconds(temp);
 
-			str = "";
+			age = "";
 			temp = CAdmin.Ecat7.MainHeader.patient_birth_date;
 			DateTime birth_date = new DateTime(1970, 1, 1, 0,0,0).AddSeconds(temp);
 
@@ -1207,19 +1207,19 @@ namespace PET_Viewer
 				if (difMon < 0) { difYrs--; difMon += 12; }				// borrow a year
 				// if a year and a month
 				if (difYrs > 1)
-					str = difYrs.ToString() + " years";
+					age = difYrs.ToString() + " years";
 				else if (difYrs > 0)
-					str = "1 year and " + difMon.ToString() + "months";		// if a bit more than a year
+					age = "1 year and " + difMon.ToString() + "months";		// if a bit more than a year
 				else if (difMon > 1)
-					str = difMon.ToString() + " months";						// if a few months old
+					age = difMon.ToString() + " months";						// if a few months old
 				else if (difMon > 0)
-					str = (30 + difDays).ToString() + " days";				// get days for the month + days from 2nd month
+					age = (30 + difDays).ToString() + " days";				// get days for the month + days from 2nd month
 				else
-					str = difDays.ToString() + " days";						// So it's 1 month or less but atleast 1 day
+					age = difDays.ToString() + " days";						// So it's 1 month or less but atleast 1 day
 			}
 			else
-				str = "";			// want it as birthDate less than scanDate
-			this.tbPtInfo.Text+="Age: " + str;
+				age = "";			// want it as birthDate less than scanDate
+			this.tbPtInfo.Text+="Age: " + age;
 			this.tbPtInfo.Text+=System.Environment.NewLine;
 
 			string sex;

@@ -98,8 +98,8 @@ namespace PET_Viewer.Tests
                 Viewer.Call(viewer.Form, "tbGamma_Scroll", null, EventArgs.Empty);
 
                 double gamma = Math.Pow(20, 0.5);
-                Assert.Equal("Black < 0.6", viewer.Get<Label>("lblGrayMax").Text);
-                Assert.Equal("White > 0.9", viewer.Get<Label>("lblGrayMin").Text);
+                Assert.Equal("Black < 0.6", viewer.Get<Label>("lblGrayMin").Text);
+                Assert.Equal("White > 0.9", viewer.Get<Label>("lblGrayMax").Text);
                 Assert.Equal("g = " + Math.Round(gamma, 2), viewer.Get<Label>("lblGamma").Text);
                 Assert.Equal(Gray(Voxel(1, 1, Z / 2), 0.6, 0.9, gamma), CAdmin.Ecat7.bmpAxial.GetPixel(1, 1).R);
                 Assert.Equal((byte)(Math.Pow(0.5, gamma) * 255), viewer.Get<Bitmap>("bmpGrayScale").GetPixel(128, 0).R);
@@ -233,7 +233,7 @@ namespace PET_Viewer.Tests
                 {
                     text = string.Join(" ", Viewer.Controls<Label>(about).Select(l => l.Text));
                     Viewer.Controls<Button>(about).Single(b => b.Text == "OK").PerformClick();
-                }, () => Viewer.Get<MenuItem>(viewer.Form, "menuItem2").PerformClick());
+                }, () => Viewer.Get<MenuItem>(viewer.Form, "menuHelpAbout").PerformClick());
 
                 Assert.Contains("PET Viewer", text);
                 Assert.Contains("Version " + typeof(AboutForm).Assembly.GetName().Version, text);

@@ -44,7 +44,7 @@ namespace PET_Viewer.Tests
             {
                 AxialProjectionForm mip = viewer.ShowMip();
                 var speed = mip.tbRotSpeed;
-                var timer = Viewer.Get<System.Windows.Forms.Timer>(mip, "timer1");
+                var timer = Viewer.Get<System.Windows.Forms.Timer>(mip, "timerRotation");
 
                 speed.Value = 0;
                 Viewer.Call(mip, "tbRotSpeed_Scroll", null, EventArgs.Empty);

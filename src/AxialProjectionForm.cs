@@ -161,7 +161,7 @@ namespace PET_Viewer
 				PixelData* pixelData= bmpCcProj.PixelAt(0,y);
 				for (x= 0; x < CAdmin.Ecat7.ImageHeader.x_dimension; x++)
 					{
-					normVoxelValue= (double) (normalizeFactor * projCcM[x,y]);
+					normVoxelValue= normalizeFactor * projCcM[x,y];
 					if (CAdmin.Ecat7.Inverse == true)
 						{
 						normVoxelValue= 1- normVoxelValue;
@@ -224,7 +224,7 @@ namespace PET_Viewer
 						PixelData* pixelData= bmpAxialProj[t].PixelAt(0,z);
 						for (x= 0; x < width; x++)
 							{
-							normVoxelValue= (double) (normalizeFactor * projM[x, z, t]);
+							normVoxelValue= normalizeFactor * projM[x, z, t];
 							if (CAdmin.Ecat7.Inverse == true)
 								{
 								normVoxelValue= 1- normVoxelValue;
@@ -449,10 +449,10 @@ namespace PET_Viewer
 			bmpAxialProj= new UnsafeBitmap[projNum*2];
 			for (int i= 0; i < bmpAxialProj.Length; i++)
 				{
-				bmpAxialProj[i]= new UnsafeBitmap((int)(CAdmin.Ecat7.ImageHeader.x_dimension*(XY_Right - XY_Left)), (int)CAdmin.Ecat7.ImageHeader.z_dimension);
+				bmpAxialProj[i]= new UnsafeBitmap((int)(CAdmin.Ecat7.ImageHeader.x_dimension*(XY_Right - XY_Left)), CAdmin.Ecat7.ImageHeader.z_dimension);
 				}
-			projCcM= new int[(int)CAdmin.Ecat7.ImageHeader.x_dimension, (int)CAdmin.Ecat7.ImageHeader.y_dimension];
-			bmpCcProj= new UnsafeBitmap((int)CAdmin.Ecat7.ImageHeader.x_dimension, (int)CAdmin.Ecat7.ImageHeader.y_dimension);
+			projCcM= new int[CAdmin.Ecat7.ImageHeader.x_dimension, CAdmin.Ecat7.ImageHeader.y_dimension];
+			bmpCcProj= new UnsafeBitmap(CAdmin.Ecat7.ImageHeader.x_dimension, CAdmin.Ecat7.ImageHeader.y_dimension);
 			}
 
 		public void CreateProjMatrix()
@@ -502,14 +502,14 @@ namespace PET_Viewer
 						{
 						for (int k= 0; k < CAdmin.Ecat7.ImageHeader.z_dimension; k++)
 							{
-							newM[i, j, k]= (short) oldM[oldP.X, oldP.Y, k];
+							newM[i, j, k]= oldM[oldP.X, oldP.Y, k];
 							}
 						}
 					else
 						{
 						for ( int k= 0; k < CAdmin.Ecat7.ImageHeader.z_dimension; k++)
 							{
-							newM[i,j,k]= (int) 0;
+							newM[i,j,k]= 0;
 							}
 						}
 					}
@@ -587,13 +587,13 @@ namespace PET_Viewer
 			double targetWidth = this.Width;
 			if(targetWidth < 1) targetWidth= 1.0D;
 			double tetaOriginal= (double)(bmpAxialProj[0].Bitmap.Width + bmpCcProj.Bitmap.Width) / (double)(bmpAxialProj[0].Bitmap.Height);
-			double tetaTarget= (double) targetWidth / (double) targetHeight;
+			double tetaTarget= targetWidth / targetHeight;
 			double boxSizeFactor;
-			if (tetaTarget > tetaOriginal) boxSizeFactor = (double)targetHeight / bmpAxialProj[0].Bitmap.Height;
-			else boxSizeFactor = (double)targetWidth / (bmpAxialProj[0].Bitmap.Width + bmpCcProj.Bitmap.Width);
-			pbAxialProj.Width = (int)((double)(bmpAxialProj[0].Bitmap.Width) * boxSizeFactor);
+			if (tetaTarget > tetaOriginal) boxSizeFactor = targetHeight / bmpAxialProj[0].Bitmap.Height;
+			else boxSizeFactor = targetWidth / (bmpAxialProj[0].Bitmap.Width + bmpCcProj.Bitmap.Width);
+			pbAxialProj.Width = (int)(bmpAxialProj[0].Bitmap.Width * boxSizeFactor);
 			if(pbAxialProj.Width < 1) pbAxialProj.Width= 1;
-			pbAxialProj.Height = (int)((double)(bmpAxialProj[0].Bitmap.Height) * boxSizeFactor * z_pixelFactor);
+			pbAxialProj.Height = (int)(bmpAxialProj[0].Bitmap.Height * boxSizeFactor * z_pixelFactor);
 			if(pbAxialProj.Height < 1) pbAxialProj.Height= 1;
 			int biggest_bottom = (pbAxialProj.Bottom > pbCranioCaudalMip.Bottom) ? pbAxialProj.Bottom : pbCranioCaudalMip.Bottom;
 
@@ -606,9 +606,9 @@ namespace PET_Viewer
 			tbRotSpeed.Left= pbAxialProj.Left;
 			tbRotAngle.Left= pbAxialProj.Left;
 
-			pbCranioCaudalMip.Width= (int)((double)(bmpCcProj.Bitmap.Width) * boxSizeFactor);
+			pbCranioCaudalMip.Width= (int)(bmpCcProj.Bitmap.Width * boxSizeFactor);
 			if(pbCranioCaudalMip.Width < 1) pbCranioCaudalMip.Width= 1;
-			pbCranioCaudalMip.Height= (int)((double)(bmpCcProj.Bitmap.Height) * boxSizeFactor);
+			pbCranioCaudalMip.Height= (int)(bmpCcProj.Bitmap.Height * boxSizeFactor);
 			if(pbCranioCaudalMip.Height < 1) pbCranioCaudalMip.Height= 1;
 			pbCranioCaudalMip.Top= 0;
 			pbCranioCaudalMip.Left= pbAxialProj.Right;
@@ -660,7 +660,7 @@ namespace PET_Viewer
 			else
 				{
 				timerRotation.Enabled= true;
-				timerInterval= (int)(60000.0D/(double)(tbRotSpeed.Value)/(double)projNum/2.0D);
+				timerInterval= (int)(60000.0D/tbRotSpeed.Value/projNum/2.0D);
 				if(timerInterval < 1) timerInterval= 1;
 				timerRotation.Interval =  timerInterval;
 				txtRpm.Text= tbRotSpeed.Value.ToString();
@@ -733,8 +733,8 @@ namespace PET_Viewer
 			projNum= int.TryParse(txtProjNum.Text, out number) ? number : 2*projNum;		//[' not a number: the projections that there are
 			projNum= projNum >> 1;
 			if(projNum < 1) projNum= 1;
-			if(projNum > CAdmin.Ecat7.ImageHeader.x_dimension) projNum= (int)CAdmin.Ecat7.ImageHeader.x_dimension;
-			if(projNum > CAdmin.Ecat7.ImageHeader.y_dimension) projNum= (int)CAdmin.Ecat7.ImageHeader.y_dimension;
+			if(projNum > CAdmin.Ecat7.ImageHeader.x_dimension) projNum= CAdmin.Ecat7.ImageHeader.x_dimension;
+			if(projNum > CAdmin.Ecat7.ImageHeader.y_dimension) projNum= CAdmin.Ecat7.ImageHeader.y_dimension;
 			txtProjNum.Text= (2*projNum).ToString();
 			tbRotAngle.Minimum= 0;
 			tbRotAngle.Maximum= projNum*2-1;
@@ -748,7 +748,7 @@ namespace PET_Viewer
 			else
 				{
 				timerRotation.Enabled= true;
-				timerInterval= (int)(60000.0D/(double)(tbRotSpeed.Value)/(double)projNum/2.0D);
+				timerInterval= (int)(60000.0D/tbRotSpeed.Value/projNum/2.0D);
 				if(timerInterval < 1) timerInterval= 1;
 				timerRotation.Interval =  timerInterval;
 				txtRpm.Text= tbRotSpeed.Value.ToString();
@@ -797,11 +797,9 @@ namespace PET_Viewer
 				Cursor.Current= Cursors.WaitCursor;
 				AviWriter aviWriter = new AviWriter();
 				aviWriter.Open(dlg.FileName,  (uint)Math.Max(1, 1000/timerInterval));
-				Bitmap myDynamicBitmap = new Bitmap((int)bmpAxialProj[0].Bitmap.Width, (int)bmpAxialProj[0].Bitmap.Height);
 				for (int i = 0; i < projNum*2; i++)
 					{
-					myDynamicBitmap = bmpAxialProj[i].Bitmap;
-					aviWriter.AddFrame( myDynamicBitmap );
+					aviWriter.AddFrame( bmpAxialProj[i].Bitmap );
 					}
 				aviWriter.Close();
 				Cursor.Current= Cursors.Default;

@@ -479,13 +479,13 @@ namespace PET_Viewer
             y_plane = ImageHeader.y_dimension >> 1;
             z_plane = ImageHeader.z_dimension >> 1;
 
-            bmpCoronal = new Bitmap((int)ImageHeader.x_dimension, (int)ImageHeader.z_dimension);
-            bmpAxial = new Bitmap((int)ImageHeader.x_dimension, (int)ImageHeader.y_dimension);
-            bmpSagittal = new Bitmap((int)ImageHeader.y_dimension, (int)ImageHeader.z_dimension);
+            bmpCoronal = new Bitmap(ImageHeader.x_dimension, ImageHeader.z_dimension);
+            bmpAxial = new Bitmap(ImageHeader.x_dimension, ImageHeader.y_dimension);
+            bmpSagittal = new Bitmap(ImageHeader.y_dimension, ImageHeader.z_dimension);
 
-            bmpCoronalZoom = new Bitmap((int)ImageHeader.x_dimension, (int)ImageHeader.z_dimension);
-            bmpAxialZoom = new Bitmap((int)ImageHeader.x_dimension, (int)ImageHeader.y_dimension);
-            bmpSagittalZoom = new Bitmap((int)ImageHeader.y_dimension, (int)ImageHeader.z_dimension);
+            bmpCoronalZoom = new Bitmap(ImageHeader.x_dimension, ImageHeader.z_dimension);
+            bmpAxialZoom = new Bitmap(ImageHeader.x_dimension, ImageHeader.y_dimension);
+            bmpSagittalZoom = new Bitmap(ImageHeader.y_dimension, ImageHeader.z_dimension);
 
             gbmpCoronalZoom = Graphics.FromImage(bmpCoronalZoom);
             gbmpAxialZoom = Graphics.FromImage(bmpAxialZoom);

@@ -9,8 +9,7 @@ namespace PET_Viewer
 
         public static void endian_swap(ref UInt16 x)
         {
-            UInt16 y = (UInt16)((x >> 8) | ((x << 8)));
-            x = y;
+            x = (UInt16)((x >> 8) | (x << 8));
          }
 
         public static void endian_swap(ref UInt32 x)

@@ -110,8 +110,8 @@ namespace PET_Viewer
 						B >>= 3;
 						ushort 
 							buff16 = (ushort)(
-							(R << (int)10) |
-							(G << (int)5 ) |
+							(R << 10) |
+							(G << 5 ) |
 							(B)
 							);
 						bw.Write( buff16 );
@@ -227,7 +227,7 @@ namespace PET_Viewer
 				bw.Write( biPlanes );
 				bw.Write( biBitCount );
 				if(( bFromDIB )&&( biBitCount == 16 ))
-					bw.Write( (int)3 );
+					bw.Write( 3 );
 				else
 					bw.Write( biCompression );
 				bw.Write( biSizeImage );

@@ -814,7 +814,7 @@ namespace PET_Viewer
 			{
 				for (int y=0; y < bmpGrayScale.Height; y++)
 				{
-						gray = (double)x / (double)(256);
+						gray = (double)x / 256;
 						gray = Math.Pow(gray, CAdmin.Ecat7.Gamma);
 						gray = gray *255.0;
 						bmpGrayScale.SetPixel(x, y, Color.FromArgb((byte)gray, (byte)gray, (byte)gray));
@@ -1183,16 +1183,11 @@ namespace PET_Viewer
 			this.tbPtInfo.Text+=System.Environment.NewLine;
 
 			s = "";
-			int temp;
 			string age;
-			temp = CAdmin.Ecat7.MainHeader.scan_start_time;
-			DateTime scan_date = new DateTime(1970, 1, 1, 0,0,0).AddSeconds(temp);
+			DateTime scan_date = new DateTime(1970, 1, 1, 0,0,0).AddSeconds(CAdmin.Ecat7.MainHeader.scan_start_time);
 
 			age = "";
-			temp = CAdmin.Ecat7.MainHeader.patient_birth_date;
-			DateTime birth_date = new DateTime(1970, 1, 1, 0,0,0).AddSeconds(temp);
-
-			TimeSpan ts = birth_date.Subtract(scan_date);
+			DateTime birth_date = new DateTime(1970, 1, 1, 0,0,0).AddSeconds(CAdmin.Ecat7.MainHeader.patient_birth_date);
 
 			if (birth_date < scan_date) // birth date_time atleast 1 sec less than scan date date time
 			{
@@ -1227,7 +1222,7 @@ namespace PET_Viewer
 			if(sex.ToUpper() == "F") sex="Female";
 			else if(sex.ToUpper() == "M") sex="Male";
 			else sex="";
-			this.tbPtInfo.Text+="Sex: " + sex.ToString();
+			this.tbPtInfo.Text+="Sex: " + sex;
 			this.tbPtInfo.Text+=System.Environment.NewLine;
 			string weight;
 			weight = CAdmin.Ecat7.MainHeader.patient_weight.ToString();
@@ -1276,12 +1271,9 @@ namespace PET_Viewer
 				AviWriter aviWriter=new AviWriter();
 				aviWriter.Open(FiSaveFileDialog.FileName, (uint)Math.Max(1, 1000/ axialProjection.timerInterval));
 				
-				Bitmap bmp=new Bitmap(axialProjection.bmpAxialProj[0].Bitmap.Width, axialProjection.bmpAxialProj[0].Bitmap.Height);
-
 				for(int i=0; i<axialProjection.projNum*2; i++)
 				{
-					bmp=axialProjection.bmpAxialProj[i].Bitmap;
-					aviWriter.AddFrame(bmp);
+					aviWriter.AddFrame(axialProjection.bmpAxialProj[i].Bitmap);
 				}
 				aviWriter.Close();
 				Cursor.Current = Cursors.Default;

@@ -31,7 +31,7 @@ namespace PET_Viewer
 		private System.Windows.Forms.TrackBar tbRotAngle;
 		private System.ComponentModel.IContainer components;
 		private PixelData pixelData;
-		private double normalizeFactor= 3.0517578125e-05;
+		private double normalizeFactor= 1.0 / 32768.0;
 		private double normVoxelValue;
 		private System.Threading.Thread threadConstructProj;
 		private bool threadConstructProjIsActive= false;

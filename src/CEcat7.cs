@@ -466,7 +466,7 @@ namespace PET_Viewer
                     {
                         ushort ec = BinaryReadData.ReadUInt16();
                         CMath.endian_swap(ref ec);
-                        if (ec > 32767) { Voxel.Value[i, j, k] = 0; } else { Voxel.Value[i, j, k] = (Int16)ec; }
+                        if (ec > Int16.MaxValue) { Voxel.Value[i, j, k] = 0; } else { Voxel.Value[i, j, k] = (Int16)ec; }
                     }
                 }
             }
